@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using System.ServiceProcess;
-using System.Configuration.Install;
 using System.Diagnostics;
 
 namespace PerfStatus

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.ServiceProcess;
-using System.Configuration.Install;
 using System.Diagnostics;
 using System.Threading;
 
