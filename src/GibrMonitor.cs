@@ -20,7 +20,7 @@ namespace PerfStatus
         public bool Initialize()
         {
             intervalWaitMsecs = reportTimeMsecs / 10;
-            if (reportTimeMsecs <= intervalWaitMsecs)
+            if (intervalWaitMsecs == 0 || reportTimeMsecs <= intervalWaitMsecs)
             {
                 // If you can see this (using DbgView to output) then there is a problem somewhere.
                 Trace.WriteLine(System.String.Format("GibrMonitor: report time is shorter than the update time"));
@@ -44,10 +44,10 @@ namespace PerfStatus
                     Trace.WriteLine(System.String.Format("++++++++++++ Name {0}", gibrObj["InstanceName"].ToString()));
                     string instance_name = (string)gibrObj["InstanceName"];
 
-                    Trace.WriteLine(System.String.Format("Property usage for PortPerf: {0}", gibrObj["PortPerf"].ToString()));
+                    Trace.WriteLine(System.String.Format("Property usage for PortPerf: {0}", gibrObj["PortPerf"]));
                     foreach (PropertyData prop in gibrObj.Properties)
                     {
-                        Trace.WriteLine(System.String.Format("             Name {0} = {1} / {2}", prop.Name, prop.Value.ToString(), prop.Type.ToString()));
+                        Trace.WriteLine(System.String.Format("             Name {0} = {1} / {2}", prop.Name, prop.Value, prop.Type.ToString()));
                         if (prop.Name == "PortPerf")
                         {
                             GibrPort newGibrPort = new GibrPort();

@@ -74,7 +74,7 @@ namespace PerfStatus
 				read = (UInt64)pPerfMgmtObj["ReadDataKb"];
     		    lastRead = (UInt64)porttmp["ReadDataKb"];
                 read = Delta(read, lastRead);
-				UInt64 readRate = (read / msecs) * 1000;
+				UInt64 readRate = (read * 1000) / msecs;
 
 				rRatePerf.Enter(readRate);
 
@@ -83,7 +83,7 @@ namespace PerfStatus
 				write = (UInt64)pPerfMgmtObj["WriteDataKb"];
     		    lastWrite = (UInt64)porttmp["WriteDataKb"];
                 write = Delta(write, lastWrite);
-				UInt64 writeRate = (write / msecs) * 1000;
+				UInt64 writeRate = (write * 1000) / msecs;
 
 				wRatePerf.Enter(writeRate);
 			}

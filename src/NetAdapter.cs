@@ -136,7 +136,7 @@ namespace PerfStatus
 			}
 			catch (Exception ex)
 			{
-				Trace.WriteLine(System.String.Format("IntervalStats exception on {0} with: {1}", perfPath.ToString(), ex.Message));
+				Trace.WriteLine(System.String.Format("IntervalStats exception on {0} with: {1}", perfPath, ex.Message));
 			}
 		}
 

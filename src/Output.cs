@@ -25,7 +25,7 @@ namespace PerfStatus
 
         public static void WriteLine(string s)
         {
-            outputDel(s);
+            outputDel("{0}", s);
         }
 
         public static void WriteLine(string format, params object[] objs)

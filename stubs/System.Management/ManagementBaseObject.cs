@@ -37,6 +37,8 @@ namespace System.Management
                 }
                 embedded.SetProperty(name.Substring(dot + 1), type, value);
             }
+            else if (value == null)
+                properties.Add(new PropertyData(name, null, CimType.Object));
             else if (type == "string")
                 properties.Add(new PropertyData(name, value, CimType.String));
             else if (type == "string[]")

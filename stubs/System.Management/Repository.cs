@@ -28,7 +28,7 @@ namespace System.Management
                     continue;
                 }
                 string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-                instances[instances.Count - 1].SetProperty(parts[0], parts[1], parts.Length > 2 ? parts[2] : "");
+                instances[instances.Count - 1].SetProperty(parts[0], parts[1], parts.Length > 2 ? parts[2] : null);
             }
             return instances;
         }

@@ -5,7 +5,8 @@ namespace PerfStatus.Tests
 {
     public class NetMonitorTests
     {
-        // One adapter with an IP address and one without; TCP only as Win32_PerfRawData_Tcpip_TCPv4
+        // Two adapters with an IP address, one of them without counters, and one without;
+        // TCP only as Win32_PerfRawData_Tcpip_TCPv4
         private static string Repository(ulong received, ulong sent, ulong passive)
         {
             return $@"Win32_NetworkAdapterConfiguration.Index=1
@@ -15,6 +16,13 @@ namespace PerfStatus.Tests
 Win32_NetworkAdapterConfiguration.Index=2
     Description string WAN Miniport
     MacAddress string 00:15:5D:00:00:02
+Win32_NetworkAdapterConfiguration.Index=3
+    Description string Team
+    MacAddress string 00:15:5D:00:00:03
+    IPAddress string[] 192.0.2.3
+Win32_NetworkAdapter.DeviceID=""3""
+    NetConnectionID string Team {{Backup}}
+    MacAddress string 00:15:5D:00:00:03
 Win32_NetworkAdapter.DeviceID=""2""
     NetConnectionID string WAN
     MacAddress string 00:15:5D:00:00:02
@@ -48,6 +56,7 @@ Win32_PerfRawData_Tcpip_TCPv4=@
             Assert.Matches(@"LAN\s+Avg: RRate =\s+1500 KB/s  WRate =\s+250 KB/s  TRate =\s+1750 KB/s", report);
             Assert.Matches(@"LAN\s+Min: RRate =\s+1000 KB/s  WRate =\s+0 KB/s  TRate =\s+1500 KB/s", report);
             Assert.Matches(@"LAN\s+Max: RRate =\s+2000 KB/s  WRate =\s+500 KB/s  TRate =\s+2000 KB/s", report);
+            Assert.Matches(@"Team \{Backup}\s+Max: RRate =\s+0 KB/s  WRate =\s+0 KB/s  TRate =\s+0 KB/s", report);
             Assert.DoesNotContain("WAN", report);
             Assert.Matches(@"TCP Current Connections\s+Min =\s+12  Max =\s+12  Avg =\s+12\r?\n", report);
             // 400 new connections in the first 20 s sample, none in the second
