@@ -5,7 +5,7 @@ namespace PerfStatus.Tests
 {
     public class NetMonitorTests
     {
-        // Two adapters with an IP address, one of them without counters, and one without;
+        // Two adapters with an IP address (one of them without counters) and one without an address;
         // TCP only as Win32_PerfRawData_Tcpip_TCPv4
         private static string Repository(ulong received, ulong sent, ulong passive)
         {
