@@ -10,9 +10,9 @@ namespace PerfStatus
         List<GibrPort> gibrPortsList;
         List<GibrBuffer> gibrBufferList;
 
-        public GibrMonitor(uint intervalSecs)
+        public GibrMonitor(uint reportMsecs)
         {
-            reportTimeMsecs = intervalSecs;
+            reportTimeMsecs = reportMsecs;
             gibrPortsList = new List<GibrPort>();
             gibrBufferList = new List<GibrBuffer>();
         }

@@ -26,11 +26,11 @@ namespace PerfStatus
         List<NetAdapter> netAdaptersList;
         List<SystemInfo> tcpInfoList;
 
-        public NetMonitor(uint intervalSecs)
+        public NetMonitor(uint reportMsecs)
         {
             netAdaptersList = new List<NetAdapter>();
             tcpInfoList = new List<SystemInfo>();
-            reportTimeMsecs = intervalSecs;
+            reportTimeMsecs = reportMsecs;
         }
 
         public NetMonitor()

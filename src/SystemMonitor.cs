@@ -17,10 +17,10 @@ namespace PerfStatus
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="intervalSecs"></param>
-        public SystemMonitor(uint intervalSecs)
+        /// <param name="reportMsecs"></param>
+        public SystemMonitor(uint reportMsecs)
         {
-            reportTimeMsecs = intervalSecs;
+            reportTimeMsecs = reportMsecs;
             systemInfoList = new List<SystemInfo>();
         }
 
