@@ -56,12 +56,12 @@ namespace PerfStatus
                 // Determine average system cpu usage
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_PerfFormattedData_PerfOS_Processor");
-                foreach (ManagementObject prop in searcher.Get())
+                foreach (ManagementObject perfDataO in searcher.Get())
                 {
-                    if ((string)prop["Name"] != "_Total")
+                    if ((string)perfDataO["Name"] != "_Total")
                         continue;
                     SystemInfo info = new SystemInfo("Cpu");
-                    info.SetSystemPath(prop.Path);
+                    info.SetSystemPath(perfDataO.Path);
                     info.SetPropertyName("PercentProcessorTime");
                     info.SetStyle(ValueStyle.Percent);
                     info.SetType(ValueType.Absolute);
@@ -79,10 +79,10 @@ namespace PerfStatus
                 // Global
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_PerfFormattedData_PerfOS_Memory");
-                foreach (ManagementObject prop in searcher.Get())
+                foreach (ManagementObject perfDataO in searcher.Get())
                 {
                     SystemInfo info = new SystemInfo("Memory");
-                    info.SetSystemPath(prop.Path);
+                    info.SetSystemPath(perfDataO.Path);
                     systemInfoList.Add(info);
                     info.SetPropertyName("AvailableMBytes");
                     info.SetStyle(ValueStyle.MB);
@@ -100,17 +100,17 @@ namespace PerfStatus
                 // Global
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_PerfFormattedData_PerfOS_System");
-                foreach (ManagementObject prop in searcher.Get())
+                foreach (ManagementObject perfDataO in searcher.Get())
                 {
                     SystemInfo info = new SystemInfo("Total Threads");
-                    info.SetSystemPath(prop.Path);
+                    info.SetSystemPath(perfDataO.Path);
                     systemInfoList.Add(info);
                     info.SetPropertyName("Threads");
                     info.SetStyle(ValueStyle.Unit);
                     info.SetType(ValueType.Absolute);
 
                     SystemInfo info2 = new SystemInfo("Total Processes");
-                    info2.SetSystemPath(prop.Path);
+                    info2.SetSystemPath(perfDataO.Path);
                     systemInfoList.Add(info2);
                     info2.SetPropertyName("Processes");
                     info2.SetStyle(ValueStyle.Unit);
@@ -128,11 +128,11 @@ namespace PerfStatus
                 // Global
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_PerfRawData_PerfOS_System");
-                foreach (ManagementObject prop in searcher.Get())
+                foreach (ManagementObject perfDataO in searcher.Get())
                 {
                     // Context Switches per Sec
                     SystemInfo info = new SystemInfo("Context Switches per Sec");
-                    info.SetSystemPath(prop.Path);
+                    info.SetSystemPath(perfDataO.Path);
                     info.SetPropertyName("ContextSwitchesPersec");
                     info.SetStyle(ValueStyle.Unit);
                     info.SetType(ValueType.PerSec);
@@ -140,7 +140,7 @@ namespace PerfStatus
 
                     // System Calls per Sec
                     SystemInfo info2 = new SystemInfo("System Calls per Sec");
-                    info2.SetSystemPath(prop.Path);
+                    info2.SetSystemPath(perfDataO.Path);
                     info2.SetPropertyName("SystemCallsPersec");
                     info2.SetStyle(ValueStyle.Unit);
                     info2.SetType(ValueType.PerSec);
@@ -162,14 +162,14 @@ namespace PerfStatus
                 {
                     ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                         "SELECT * FROM Win32_PerfFormattedData_PerfProc_Process");
-                    foreach (ManagementObject prop in searcher.Get())
+                    foreach (ManagementObject perfDataO in searcher.Get())
                     {
-                        if (!prop["Name"].ToString().StartsWith(name, StringComparison.OrdinalIgnoreCase))
+                        if (!perfDataO["Name"].ToString().StartsWith(name, StringComparison.OrdinalIgnoreCase))
                             continue;
 
                         // Handle Count
                         SystemInfo info = new SystemInfo($"Handles({name})");
-                        info.SetSystemPath(prop.Path);
+                        info.SetSystemPath(perfDataO.Path);
                         info.SetPropertyName("HandleCount");
                         info.SetStyle(ValueStyle.Unit);
                         info.SetType(ValueType.Absolute);
@@ -177,7 +177,7 @@ namespace PerfStatus
 
                         // Threads Count
                         SystemInfo info2 = new SystemInfo($"Threads({name})");
-                        info2.SetSystemPath(prop.Path);
+                        info2.SetSystemPath(perfDataO.Path);
                         info2.SetPropertyName("ThreadCount");
                         info2.SetStyle(ValueStyle.Unit);
                         info2.SetType(ValueType.Absolute);
@@ -185,7 +185,7 @@ namespace PerfStatus
 
                         // Virtual Memory  Bytes
                         SystemInfo info3 = new SystemInfo($"Virtual Memory({name})");
-                        info3.SetSystemPath(prop.Path);
+                        info3.SetSystemPath(perfDataO.Path);
                         info3.SetPropertyName("VirtualBytes");
                         info3.SetStyle(ValueStyle.MB);
                         info3.SetConversion(ValueConversion.Divide, 0x100000);
