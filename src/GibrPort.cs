@@ -55,7 +55,7 @@ namespace PerfStatus
 
 		internal void IntervalStats(uint msecs)
 		{
-			ManagementBaseObject porttmp;
+			ManagementBaseObject lastPPerfMgmtObj;
 
 			ManagementObject	portMgmtObj = new ManagementObject(portPath);
 			try {
@@ -67,12 +67,12 @@ namespace PerfStatus
 				nClientsPerf.Enter(nClients);
 
 				pPerfMgmtObj = (ManagementBaseObject)portMgmtObj["PortPerf"];
-				porttmp = (ManagementBaseObject)lastPortMgmtObj["PortPerf"];
+				lastPPerfMgmtObj = (ManagementBaseObject)lastPortMgmtObj["PortPerf"];
 
 				ulong read = 0;
 				ulong lastRead = 0;
 				read = (UInt64)pPerfMgmtObj["ReadDataKb"];
-    		    lastRead = (UInt64)porttmp["ReadDataKb"];
+    		    lastRead = (UInt64)lastPPerfMgmtObj["ReadDataKb"];
                 read = Delta(read, lastRead);
 				UInt64 readRate = (read * 1000) / msecs;
 
@@ -81,7 +81,7 @@ namespace PerfStatus
 				ulong write = 0;
 				ulong lastWrite = 0;
 				write = (UInt64)pPerfMgmtObj["WriteDataKb"];
-    		    lastWrite = (UInt64)porttmp["WriteDataKb"];
+    		    lastWrite = (UInt64)lastPPerfMgmtObj["WriteDataKb"];
                 write = Delta(write, lastWrite);
 				UInt64 writeRate = (write * 1000) / msecs;
 
