@@ -98,7 +98,7 @@ namespace PerfStatus
                                         NetAdapter newAdapter = new NetAdapter(downAdapterName);
                                         netAdaptersList.Add(newAdapter);
 
-                                        newAdapter.SetIfaceName((string)upobject["Description"].ToString());
+                                        newAdapter.SetIfaceName(upobject["Description"].ToString());
                                         newAdapter.SetAdapterPath(downobject.Path);
                                         newAdapter.SetConfigPath(upobject.Path);
                                     }
